@@ -1471,7 +1471,7 @@ namespace Microsoft.Win32 {
         [ComImport, Guid(NativeComInterfaces.IID_IPersist)]
         [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
         internal interface IPersist {
-            [return: MarshalAs(UnmanagedType.AsAny)]
+            [return: MarshalAs(UnmanagedType.Struct)]
             Guid GetClassID();
         }
         [ComImport, Guid(IID_IPersistIDList)]
@@ -1741,6 +1741,9 @@ namespace Microsoft.Win32 {
                 set;
             }
             
+        }
+        [ComImport, Guid(NativeComInterfaces.IID_IADsPathname), CoClass(typeof(PathnameClass))]
+        internal interface Pathname : IADsPathname {
         }
         #endregion COM Interfaces
     }
