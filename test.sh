@@ -7,7 +7,11 @@ cd "$(dirname "$0")"
 trap 'kill ${XVFB_PID:-} 2>/dev/null || true' EXIT
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
-mono "$runner" tests/Dorbefen.Tests/bin/Debug/net48/Dorbefen.Tests.dll -parallel none | tee /dev/stderr |
-	sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' |
-	{ read -r total errors failed skipped && echo "$((total - errors - failed - skipped)) passed, $((errors + failed)) failed, $skipped skipped"; }
-exit "${PIPESTATUS[0]}"
+log=$(mktemp)
+mono "$runner" tests/Dorbefen.Tests/bin/Debug/net48/Dorbefen.Tests.dll -parallel none 2>&1 | tee "$log"
+status=${PIPESTATUS[0]}
+# The runner's summary, also as a plain "N passed, N failed" line of its own.
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$log" |
+	{ read -r total errors failed skipped && printf '\n%s passed, %s failed, %s skipped\n' "$((total - errors - failed - skipped))" "$((errors + failed))" "$skipped"; }
+rm -f "$log"
+exit "$status"
