@@ -6,4 +6,4 @@ mkdir -p stubs/bin
 gcc -shared -fPIC -O2 -Wall -o stubs/bin/libole32.so stubs/native/winhost.c
 ln -sf libole32.so stubs/bin/libshell32.so
 ln -sf libole32.so stubs/bin/libnetapi32.so
-dotnet build tests/Dorbefen.Tests -nologo -v q
+dotnet build Dorbefen.sln -nologo -v q

@@ -106,6 +106,19 @@ namespace HostStub
             }
         }
 
+        /// <summary>
+        /// Runs a method body on the object behind an interface pointer: S_OK, or the HRESULT of
+        /// what it threw.
+        /// </summary>
+        protected static int Call<T>(IntPtr self, Action<T> body) where T : ComObject
+        {
+            return HResult.Call(() =>
+            {
+                body(FromInterface<T>(self));
+                return HResult.S_OK;
+            });
+        }
+
         public static ComObject FromInterface(IntPtr pointer)
         {
             lock (Objects)

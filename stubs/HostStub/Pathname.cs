@@ -30,8 +30,8 @@ namespace HostStub
         // IADsPathname is dual: the four IDispatch slots come before its own, and answer E_NOTIMPL.
         static readonly VTable IADsPathname = new VTable(new[] { "D592AED4-F420-11D0-A36E-00C04FB950DC" },
             null, null, null, null,
-            new PtrIntMethod((self, path, type) => Call(self, p => p.Set(Marshal.PtrToStringBSTR(path), type))),
-            new IntMethod((self, type) => Call(self, p => p.SetDisplayType(type))),
+            new PtrIntMethod((self, path, type) => Call<Pathname>(self, p => p.Set(Marshal.PtrToStringBSTR(path), type))),
+            new IntMethod((self, type) => Call<Pathname>(self, p => p.SetDisplayType(type))),
             new IntOutPtrMethod((IntPtr self, int format, out IntPtr result) => Return(self, p => p.Retrieve(format), out result)),
             new OutIntMethod((IntPtr self, out int count) =>
             {
@@ -40,7 +40,7 @@ namespace HostStub
                 return HResult.S_OK;
             }),
             new IntOutPtrMethod((IntPtr self, int index, out IntPtr result) => Return(self, p => p.GetElement(index), out result)),
-            new PtrMethod((self, leaf) => Call(self, p => p.AddLeafElement(Marshal.PtrToStringBSTR(leaf)))),
+            new PtrMethod((self, leaf) => Call<Pathname>(self, p => p.AddLeafElement(Marshal.PtrToStringBSTR(leaf)))),
             null, null,
             new IntPtrOutPtrMethod((IntPtr self, int reserved, IntPtr text, out IntPtr result) =>
                 Return(self, p => EscapeElement(Marshal.PtrToStringBSTR(text)), out result)),
@@ -49,7 +49,7 @@ namespace HostStub
                 mode = FromInterface<Pathname>(self)._escapedMode;
                 return HResult.S_OK;
             }),
-            new IntMethod((self, mode) => Call(self, p => p._escapedMode = mode)));
+            new IntMethod((self, mode) => Call<Pathname>(self, p => p._escapedMode = mode)));
 
         // The RDNs, leaf first, each with its value as it was given (escaped).
         List<KeyValuePair<string, string>> _elements = new List<KeyValuePair<string, string>>();
@@ -58,15 +58,6 @@ namespace HostStub
 
         public Pathname() : base(IADsPathname)
         {
-        }
-
-        static int Call(IntPtr self, Action<Pathname> body)
-        {
-            return HResult.Call(() =>
-            {
-                body(FromInterface<Pathname>(self));
-                return HResult.S_OK;
-            });
         }
 
         static int Return(IntPtr self, Func<Pathname, string> body, out IntPtr bstr)
