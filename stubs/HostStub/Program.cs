@@ -35,21 +35,16 @@ namespace HostStub
             return instance == null ? HResult.REGDB_E_CLASSNOTREG : instance.HandOut(riid, out ppv);
         };
 
-        static bool _installed;
-
+        /// <summary>
+        /// Sets every hook to the stand-in's own function, also over one that a caller set.
+        /// </summary>
         public static void Install()
         {
-            lock (typeof(Hooks))
-            {
-                if (_installed)
-                    return;
-                HostStubSetHook(HOOK_CO_CREATE_INSTANCE, Marshal.GetFunctionPointerForDelegate(CoCreateInstance));
-                HostStubSetHook(HOOK_SH_CREATE_ITEM_FROM_PARSING_NAME, Marshal.GetFunctionPointerForDelegate(ShellItem.SHCreateItemFromParsingName));
-                HostStubSetHook(HOOK_SH_BIND_TO_PARENT, Marshal.GetFunctionPointerForDelegate(ShellFolder.SHBindToParent));
-                HostStubSetHook(HOOK_NET_SHARE_GET_INFO, Marshal.GetFunctionPointerForDelegate(NetApi.NetShareGetInfo));
-                HostStubSetHook(HOOK_NET_API_BUFFER_FREE, Marshal.GetFunctionPointerForDelegate(NetApi.NetApiBufferFree));
-                _installed = true;
-            }
+            HostStubSetHook(HOOK_CO_CREATE_INSTANCE, Marshal.GetFunctionPointerForDelegate(CoCreateInstance));
+            HostStubSetHook(HOOK_SH_CREATE_ITEM_FROM_PARSING_NAME, Marshal.GetFunctionPointerForDelegate(ShellItem.SHCreateItemFromParsingName));
+            HostStubSetHook(HOOK_SH_BIND_TO_PARENT, Marshal.GetFunctionPointerForDelegate(ShellFolder.SHBindToParent));
+            HostStubSetHook(HOOK_NET_SHARE_GET_INFO, Marshal.GetFunctionPointerForDelegate(NetApi.NetShareGetInfo));
+            HostStubSetHook(HOOK_NET_API_BUFFER_FREE, Marshal.GetFunctionPointerForDelegate(NetApi.NetApiBufferFree));
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Dorbefen.Toolkit;
 using HostStub;
@@ -114,6 +115,57 @@ namespace Dorbefen.Tests
             Assert.Equal(S_OK, filter.IncludeItem(CreateItem(@"\\localhost\queue")));
             Assert.Equal(S_FALSE, filter.IncludeItem(CreateItem(@"\\localhost\public")));
             Assert.Equal(S_FALSE, filter.IncludeItem(CreateItem(@"\\localhost\queue\deeper")));
+        }
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate int SHBindToParentFunction(IntPtr pidl, IntPtr riid, out IntPtr ppv, out IntPtr last);
+
+        // The stand-in's hook setter (stubs/native/winhost.c); hook 2 answers SHBindToParent.
+        [DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl)]
+        static extern void HostStubSetHook(int hook, IntPtr target);
+
+        /// <summary>
+        /// A shell folder that gives a child's name as an offset into its ID, not as a wide string.
+        /// </summary>
+        sealed class OffsetNameFolder : NativeComInterfaces.IShellFolder
+        {
+            public void GetDisplayNameOf(IntPtr pidl, NativeComInterfaces.SHGDNF uFlags, out NativeComInterfaces.STRRET pName)
+            {
+                pName = new NativeComInterfaces.STRRET { uType = NativeComInterfaces.STRRET_TYPE.STRRET_OFFSET };
+                pName.union.uOffset = 2;
+            }
+
+            public void ParseDisplayName(IntPtr hwnd, System.Runtime.InteropServices.ComTypes.IBindCtx pbc, string pszDisplayName, out uint pchEaten, out IntPtr ppidl, ref uint pdwAttributes) { throw new NotImplementedException(); }
+            public void EnumObjects(IntPtr hwnd, NativeComInterfaces.ESHCONTF grfFlags, out IntPtr ppenumIDList) { throw new NotImplementedException(); }
+            public void BindToObject(IntPtr pidl, IntPtr pbc, ref Guid riid, out IntPtr ppv) { throw new NotImplementedException(); }
+            public void BindToStorage(IntPtr pidl, IntPtr pbc, ref Guid riid, out IntPtr ppv) { throw new NotImplementedException(); }
+            public int CompareIDs(int lParam, IntPtr pidl1, IntPtr pidl2) { throw new NotImplementedException(); }
+            public void CreateViewObject(IntPtr hwndOwner, ref Guid riid, out IntPtr ppv) { throw new NotImplementedException(); }
+            public void GetAttributesOf(uint cidl, IntPtr[] apidl, ref NativeComInterfaces.ESFGAO rgfInOut) { throw new NotImplementedException(); }
+            public void GetUIObjectOf(IntPtr hwndOwner, uint cidl, IntPtr[] apidl, ref Guid riid, uint rgfReserved, out IntPtr ppv) { throw new NotImplementedException(); }
+            public void SetNameOf(IntPtr hwnd, IntPtr pidl, string pszName, NativeComInterfaces.ESHCONTF uFlags, out IntPtr ppidlOut) { throw new NotImplementedException(); }
+        }
+
+        [Fact]
+        public void TheFilterHidesAnItemWhoseFolderGivesNoWideStringName()
+        {
+            var folder = new OffsetNameFolder();
+            SHBindToParentFunction bindToParent = (IntPtr pidl, IntPtr riid, out IntPtr ppv, out IntPtr last) =>
+            {
+                ppv = Marshal.GetComInterfaceForObject(folder, typeof(NativeComInterfaces.IShellFolder));
+                last = pidl;
+                return S_OK;
+            };
+            HostStubSetHook(2, Marshal.GetFunctionPointerForDelegate(bindToParent));
+            try
+            {
+                Assert.Equal(S_FALSE, new NativeComInterfaces.ShellItemFilter().IncludeItem(CreateItem(@"\\localhost\queue")));
+            }
+            finally
+            {
+                Hooks.Install();
+                GC.KeepAlive(bindToParent);
+            }
         }
 
         [Fact]

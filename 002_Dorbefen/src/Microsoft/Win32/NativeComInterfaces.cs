@@ -19,7 +19,7 @@ namespace Microsoft.Win32 {
         internal const string IID_AdviseSink = "0000010F-0000-0000-C000-000000000046";
         internal const string IID_DataObject = "0000010E-0000-0000-C000-000000000046";
         internal const string IID_IEnumFORMATETC = "00000103-0000-0000-C000-000000000046";
-        internal const string IID_IEnumSTATDATA = "00000103-0000-0000-C000-000000000046";
+        internal const string IID_IEnumSTATDATA = "00000105-0000-0000-C000-000000000046";
         internal const string IID_IUnknown = "00000000-0000-0000-C000-000000000046";
         internal const string IID_IPersist = "0000010C-0000-0000-C000-000000000046";
 
@@ -71,7 +71,7 @@ namespace Microsoft.Win32 {
                     object parentShellFolder = null;
                     Guid IID_IShellFolder = new Guid(NativeComInterfaces.IID_IShellFolder);
                     // SHBindToParent returns the child ID as a pointer into the absolute ID list,
-                    // so the child must not be freed on its own.
+                    // so the child must not be freed on its own, only the absolute list when done.
                     SafeNativeMethods.SHBindToParent(absolutePidlPtr, ref IID_IShellFolder, out parentShellFolder, out childPidlPtr);
                     
                     if (childPidlPtr != IntPtr.Zero) {
@@ -83,15 +83,17 @@ namespace Microsoft.Win32 {
 
                             // Only the wide-string form of STRRET is read here. That form holds a
                             // COM task-allocated string that the caller owns.
-                            if (pStr.union.pOleStr != IntPtr.Zero) {
+                            if (pStr.uType == STRRET_TYPE.STRRET_WSTR && pStr.union.pOleStr != IntPtr.Zero) {
                                 string path = Marshal.PtrToStringUni(pStr.union.pOleStr);
                                 // The string is copied into managed memory before the native
                                 // buffer is freed, so the returned path stays valid.
                                 Marshal.FreeCoTaskMem(pStr.union.pOleStr);
+                                Marshal.FreeCoTaskMem(absolutePidlPtr);
                                 return path;
                             }
                         }
                     }
+                    Marshal.FreeCoTaskMem(absolutePidlPtr);
                 }
             }
             return null;
@@ -203,11 +205,13 @@ namespace Microsoft.Win32 {
                     if (pNativeData != IntPtr.Zero) {
                         // The struct is read back from native memory so the pointers and counts
                         // written during marshalling are known again. Each array pointer is then
-                        // passed back through ArrayToPtr with a null array before the struct block
-                        // itself goes back to the COM task allocator.
+                        // passed back through ArrayToPtr with a null array, and the target computer
+                        // string is destroyed, before the struct block itself goes back to the COM
+                        // task allocator.
                         DSOP_INIT_INFO data_ptrData = (DSOP_INIT_INFO)Marshal.PtrToStructure(pNativeData, typeof(DSOP_INIT_INFO));
                         MarshalUtils.ArrayToPtr((string[])null, UnmanagedType.LPWStr, ref data_ptrData.apwzAttributeNames, ref data_ptrData.cAttributesToFetch);
                         MarshalUtils.ArrayToPtr((DSOP_SCOPE_INIT_INFO[])null, UnmanagedType.Struct, ref data_ptrData.aDsScopeInfos, ref data_ptrData.cDsScopeInfos);
+                        Marshal.DestroyStructure(pNativeData, typeof(DSOP_INIT_INFO));
                         // This frees the block allocated with AllocCoTaskMem in
                         // MarshalManagedToNative.
                         Marshal.FreeCoTaskMem(pNativeData);
@@ -449,13 +453,12 @@ namespace Microsoft.Win32 {
                             IntPtr clipboardFormat = SafeNativeMethods.GlobalLock(hglobal);
                             try {
                                 // The constructor copies every string and variant into managed
-                                // objects before the finally block unlocks and frees the global
-                                // handle, so nothing in the returned list points into that memory
-                                // afterwards.
+                                // objects before the finally blocks unlock the global handle and
+                                // release the medium that owns it, so nothing in the returned list
+                                // points into that memory afterwards.
                                 return new DsObjectPickerSelectionList(clipboardFormat);
                             } finally {
                                 SafeNativeMethods.GlobalUnlock(hglobal);
-                                SafeNativeMethods.GlobalFree(hglobal);
                             }
                         }
                     } finally {
