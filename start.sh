@@ -5,4 +5,4 @@ cd "$(dirname "$0")"
 ./build.sh >/dev/null
 . stubs/host.sh
 trap 'kill ${XVFB_PID:-} 2>/dev/null || true' EXIT
-mono stubs/HostStub/bin/Debug/net48/HostStub.exe 002_Dorbefen/bin/Debug/net48/Dorbefen.exe "$@"
+mono stubs/HostStub/bin/Debug/net48/HostStub.exe Dorbefen/bin/Debug/net48/Dorbefen.exe "$@"
