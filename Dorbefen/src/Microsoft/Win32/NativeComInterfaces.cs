@@ -208,9 +208,9 @@ namespace Microsoft.Win32 {
                         // passed back through ArrayToPtr with a null array, and the target computer
                         // string is destroyed, before the struct block itself goes back to the COM
                         // task allocator.
-                        DSOP_INIT_INFO data_ptrData = (DSOP_INIT_INFO)Marshal.PtrToStructure(pNativeData, typeof(DSOP_INIT_INFO));
-                        MarshalUtils.ArrayToPtr((string[])null, UnmanagedType.LPWStr, ref data_ptrData.apwzAttributeNames, ref data_ptrData.cAttributesToFetch);
-                        MarshalUtils.ArrayToPtr((DSOP_SCOPE_INIT_INFO[])null, UnmanagedType.Struct, ref data_ptrData.aDsScopeInfos, ref data_ptrData.cDsScopeInfos);
+                        DSOP_INIT_INFO initInfo = (DSOP_INIT_INFO)Marshal.PtrToStructure(pNativeData, typeof(DSOP_INIT_INFO));
+                        MarshalUtils.ArrayToPtr((string[])null, UnmanagedType.LPWStr, ref initInfo.apwzAttributeNames, ref initInfo.cAttributesToFetch);
+                        MarshalUtils.ArrayToPtr((DSOP_SCOPE_INIT_INFO[])null, UnmanagedType.Struct, ref initInfo.aDsScopeInfos, ref initInfo.cDsScopeInfos);
                         Marshal.DestroyStructure(pNativeData, typeof(DSOP_INIT_INFO));
                         // This frees the block allocated with AllocCoTaskMem in
                         // MarshalManagedToNative.
@@ -241,42 +241,42 @@ namespace Microsoft.Win32 {
                         throw new ArgumentNullException("ManagedObj");
                     }
 
-                    DsObjectPickerInitializationInfo data_managedData = ManagedObj as DsObjectPickerInitializationInfo;
-                    if (data_managedData == null) {
+                    DsObjectPickerInitializationInfo managedData = ManagedObj as DsObjectPickerInitializationInfo;
+                    if (managedData == null) {
                         throw new ArgumentException("Unsupported managed object type.");
                     }
                     // ArrayToPtr writes the native pointer and count through ref straight into
                     // this object's _dsopInitInfo. It must run before SizeOf and StructureToPtr
                     // below, so that the copied struct already carries the pointers and counts.
-                    MarshalUtils.ArrayToPtr(data_managedData._attributeNames, UnmanagedType.LPWStr, ref data_managedData._dsopInitInfo.apwzAttributeNames, ref data_managedData._dsopInitInfo.cAttributesToFetch);
-                    MarshalUtils.ArrayToPtr(data_managedData._dsopScopeInfos, UnmanagedType.Struct, ref data_managedData._dsopInitInfo.aDsScopeInfos, ref data_managedData._dsopInitInfo.cDsScopeInfos);
+                    MarshalUtils.ArrayToPtr(managedData._attributeNames, UnmanagedType.LPWStr, ref managedData._dsopInitInfo.apwzAttributeNames, ref managedData._dsopInitInfo.cAttributesToFetch);
+                    MarshalUtils.ArrayToPtr(managedData._dsopScopeInfos, UnmanagedType.Struct, ref managedData._dsopInitInfo.aDsScopeInfos, ref managedData._dsopInitInfo.cDsScopeInfos);
 
-                    IntPtr data_ptrData;
-                    int data_managedDataSize;
+                    IntPtr nativeData;
+                    int nativeDataSize;
 
-                    data_managedDataSize = Marshal.SizeOf(data_managedData._dsopInitInfo);
-                    data_ptrData = Marshal.AllocCoTaskMem(data_managedDataSize);
+                    nativeDataSize = Marshal.SizeOf(managedData._dsopInitInfo);
+                    nativeData = Marshal.AllocCoTaskMem(nativeDataSize);
                     // The block was just allocated and holds nothing to release, so fDeleteOld is
                     // false. The target computer string is marshalled into a separate native
                     // allocation as part of this copy.
-                    Marshal.StructureToPtr(data_managedData._dsopInitInfo, data_ptrData, false);
+                    Marshal.StructureToPtr(managedData._dsopInitInfo, nativeData, false);
 
-                    return data_ptrData;
+                    return nativeData;
                 }
                 /// <summary>
                 /// Rebuilds a managed copy from native memory. A zero pointer yields an object
                 /// holding only the default cbSize.
                 /// </summary>
                 public object MarshalNativeToManaged(IntPtr pNativeData) {
-                    DsObjectPickerInitializationInfo data_managedData = new DsObjectPickerInitializationInfo();
+                    DsObjectPickerInitializationInfo managedData = new DsObjectPickerInitializationInfo();
 
                     if (pNativeData != IntPtr.Zero) {
-                        data_managedData._dsopInitInfo = (DSOP_INIT_INFO)Marshal.PtrToStructure(pNativeData, typeof(DSOP_INIT_INFO));
-                        data_managedData._attributeNames = MarshalUtils.PtrToArray<string>(UnmanagedType.LPWStr, data_managedData._dsopInitInfo.apwzAttributeNames, data_managedData._dsopInitInfo.cAttributesToFetch);
-                        data_managedData._dsopScopeInfos = MarshalUtils.PtrToArray<DSOP_SCOPE_INIT_INFO>(UnmanagedType.Struct, data_managedData._dsopInitInfo.aDsScopeInfos, data_managedData._dsopInitInfo.cDsScopeInfos);
+                        managedData._dsopInitInfo = (DSOP_INIT_INFO)Marshal.PtrToStructure(pNativeData, typeof(DSOP_INIT_INFO));
+                        managedData._attributeNames = MarshalUtils.PtrToArray<string>(UnmanagedType.LPWStr, managedData._dsopInitInfo.apwzAttributeNames, managedData._dsopInitInfo.cAttributesToFetch);
+                        managedData._dsopScopeInfos = MarshalUtils.PtrToArray<DSOP_SCOPE_INIT_INFO>(UnmanagedType.Struct, managedData._dsopInitInfo.aDsScopeInfos, managedData._dsopInitInfo.cDsScopeInfos);
                     }
 
-                    return data_managedData;
+                    return managedData;
                 }
                 #endregion ICustomMarshaler Members
 
@@ -450,13 +450,13 @@ namespace Microsoft.Win32 {
                     try {
                         if (stgMedium.unionmember != IntPtr.Zero) {
                             HandleRef hglobal = new HandleRef(null, stgMedium.unionmember);
-                            IntPtr clipboardFormat = SafeNativeMethods.GlobalLock(hglobal);
+                            IntPtr selectionListPtr = SafeNativeMethods.GlobalLock(hglobal);
                             try {
                                 // The constructor copies every string and variant into managed
                                 // objects before the finally blocks unlock the global handle and
                                 // release the medium that owns it, so nothing in the returned list
                                 // points into that memory afterwards.
-                                return new DsObjectPickerSelectionList(clipboardFormat);
+                                return new DsObjectPickerSelectionList(selectionListPtr);
                             } finally {
                                 SafeNativeMethods.GlobalUnlock(hglobal);
                             }
